@@ -1,0 +1,35 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+// Runs the game as the program joins it: the scenes of example/, commands, frames.
+public abstract class GameTest {
+    protected static SpawnController Spawner => Program.Find<SpawnController>("Game");
+    protected static ScoreController Score => Program.Find<ScoreController>("UI");
+
+    // The game scene, with the first piece moved in and ready to turn.
+    protected static string StartGame(int seed) {
+        Program.Open(seed);
+        string view = Program.Do("play");
+        Program.Do("wait 0.3");
+        return view;
+    }
+
+    protected static string Text(string name) => Program.Find<Text>(name).text;
+
+    protected static bool Shown(string name) => Engine.Find(name).activeSelf;
+
+    // Bottom line first.
+    protected static List<GameLine> Stack() => Spawner.spawnedClones.Select(l => l.GetComponent<GameLine>()).ToList();
+
+    protected static List<GameLine> PlayerLines() => Engine.Find("Player").transform.Cast<Transform>()
+        .Where(t => t.gameObject.activeSelf).OrderBy(t => t.position.y).Select(t => t.GetComponent<GameLine>()).ToList();
+
+    protected static GameObject[][] PlayerColumns() => PlayerLines().Select(l => (GameObject[])l.LinePieces.Clone()).ToArray();
+
+    protected static string GameOverAfter(int score) {
+        Score.Score = score;
+        return Program.Do("wait 25");
+    }
+}
