@@ -17,7 +17,6 @@ public class AudioManager : Singleton<AudioManager> {
     public void loadResources() {
         musicSource = gameObject.AddComponent<AudioSource>();
         musicSource.clip = Resources.Load<AudioClip>("Sounds/GameMusic");
-        musicSource.loop = true;
 
         effectsSource = gameObject.AddComponent<AudioSource>();
         lineLandClip = Resources.Load<AudioClip>("Sounds/LineLand");

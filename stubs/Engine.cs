@@ -57,7 +57,6 @@ namespace UnityEngine {
             frame++;
             now += deltaTime;
             Time.deltaTime = deltaTime;
-            Time.time = (float)now;
             keysDown = keysPressed;
             keysPressed = new HashSet<KeyCode>();
 

@@ -217,10 +217,6 @@ namespace UnityEngine {
             return new Color(from.r + (to.r - from.r) * t, from.g + (to.g - from.g) * t,
                 from.b + (to.b - from.b) * t, from.a + (to.a - from.a) * t);
         }
-
-        public override string ToString() {
-            return string.Format("#{0:X2}{1:X2}{2:X2}", (int)Math.Round(r * 255), (int)Math.Round(g * 255), (int)Math.Round(b * 255));
-        }
     }
 
     public static class Mathf {
@@ -245,7 +241,6 @@ namespace UnityEngine {
 
     public static class Time {
         public static float deltaTime { get; internal set; }
-        public static float time { get; internal set; }
     }
 
     public enum KeyCode { Escape }
@@ -294,7 +289,6 @@ namespace UnityEngine {
 
     public class AudioSource : Component {
         public AudioClip clip;
-        public bool loop;
 
         public bool isPlaying { get; private set; }
 
@@ -342,10 +336,6 @@ namespace UnityEngine {
 
         public static void SetInt(string key, int value) {
             values[key] = value;
-        }
-
-        public static bool HasKey(string key) {
-            return values.ContainsKey(key);
         }
 
         public static void Save() { }
