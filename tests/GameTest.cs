@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using Xunit;
 
 // Runs the game as the program joins it: the scenes of example/, commands, frames.
 public abstract class GameTest {
@@ -27,6 +28,16 @@ public abstract class GameTest {
         .Where(t => t.gameObject.activeSelf).OrderBy(t => t.position.y).Select(t => t.GetComponent<GameLine>()).ToList();
 
     protected static GameObject[][] PlayerColumns() => PlayerLines().Select(l => (GameObject[])l.LinePieces.Clone()).ToArray();
+
+    // Each piece of the player's piece now stands that many columns on.
+    protected static void AssertShifted(GameObject[][] before, int by) {
+        GameObject[][] after = PlayerColumns();
+        for (int line = 0; line < before.Length; line++) {
+            for (int column = 0; column < 4; column++) {
+                Assert.Same(before[line][column], after[line][((column + by) % 4 + 4) % 4]);
+            }
+        }
+    }
 
     protected static string GameOverAfter(int score) {
         Score.Score = score;

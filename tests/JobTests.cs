@@ -103,12 +103,7 @@ public class JobTests : GameTest {
         StartGame(1);
         GameObject[][] before = PlayerColumns();
         Assert.Contains("LineSwipe", Program.Do("left"));
-        GameObject[][] after = PlayerColumns();
-        for (int line = 0; line < before.Length; line++) {
-            for (int column = 0; column < 4; column++) {
-                Assert.Same(before[line][column], after[line][(column + 1) % 4]);
-            }
-        }
+        AssertShifted(before, 1);
         Program.Do("wait 0.1");
         Assert.Equal(90f, Engine.Find("Player").transform.rotation.eulerAngles.y, 3);
     }

@@ -6,15 +6,6 @@ using Xunit;
 
 // The rules that the jobs rest on.
 public class RuleTests : GameTest {
-    private static void AssertShifted(GameObject[][] before, int by) {
-        GameObject[][] after = PlayerColumns();
-        for (int line = 0; line < before.Length; line++) {
-            for (int column = 0; column < 4; column++) {
-                Assert.Same(before[line][column], after[line][((column + by) % 4 + 4) % 4]);
-            }
-        }
-    }
-
     [Fact]
     public void TurnsShiftThePieceColumnsBothWaysAndAFullTurnComesBack() {
         StartGame(1);
