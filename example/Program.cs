@@ -126,7 +126,8 @@ public static class Program {
         }
     }
 
-    private static IEnumerable<GameObject> Pieces(Transform parent) {
+    // The active children.
+    public static IEnumerable<GameObject> Pieces(Transform parent) {
         return parent.Cast<Transform>().Select(t => t.gameObject).Where(o => o.activeInHierarchy);
     }
 

@@ -123,7 +123,6 @@ namespace UnityEngine {
                 gameObject.components.ForEach(c => c.destroyed = true);
                 objects.Remove(gameObject);
             }
-            routines.RemoveAll(r => r.owner == null);
         }
 
         private static List<MonoBehaviour> LiveBehaviours() {

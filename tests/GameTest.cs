@@ -24,8 +24,8 @@ public abstract class GameTest {
     // Bottom line first.
     protected static List<GameLine> Stack() => Spawner.spawnedClones.Select(l => l.GetComponent<GameLine>()).ToList();
 
-    protected static List<GameLine> PlayerLines() => Engine.Find("Player").transform.Cast<Transform>()
-        .Where(t => t.gameObject.activeSelf).OrderBy(t => t.position.y).Select(t => t.GetComponent<GameLine>()).ToList();
+    protected static List<GameLine> PlayerLines() => Program.Pieces(Engine.Find("Player").transform)
+        .OrderBy(l => l.transform.position.y).Select(l => l.GetComponent<GameLine>()).ToList();
 
     protected static GameObject[][] PlayerColumns() => PlayerLines().Select(l => (GameObject[])l.LinePieces.Clone()).ToArray();
 

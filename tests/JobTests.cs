@@ -16,7 +16,7 @@ public class JobTests : GameTest {
         Color[] patternColours = FallingPatterns.colorPatterns.Cast<Color[]>().SelectMany(c => c).ToArray();
         int pointsUsed = 0;
         for (int i = 0; i < 8; i++) {
-            Color[] colours = Engine.Find("SpawnPoint" + i).transform.Cast<Transform>().Select(t => t.GetComponent<MeshRenderer>().material.color).ToArray();
+            Color[] colours = Program.Pieces(Engine.Find("SpawnPoint" + i).transform).Select(p => p.GetComponent<MeshRenderer>().material.color).ToArray();
             pointsUsed += colours.Length > 0 ? 1 : 0;
             Assert.All(colours, c => Assert.Equal(colours[0], c));
             Assert.All(colours, c => Assert.Contains(c, patternColours));
