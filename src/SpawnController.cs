@@ -396,6 +396,7 @@ public class SpawnController : MonoBehaviour {
 		} else {
 
 			ClearAllElements ();
+			movedSteps = 0;
 			FastSpawnClones ();
 
 			removingAllStack = false;
@@ -511,6 +512,7 @@ public class SpawnController : MonoBehaviour {
 							//Destroy Line object && mark line to remove
 							Pool.FastDespawn (lineToRemove.gameObject);
 							scoreController.Score = scoreController.Score + pieceCountScore;
+							pieceCountScore = 0;
 						}
 					} else {
 						Pool.FastDespawn (lineToRemove.gameObject);

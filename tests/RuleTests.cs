@@ -41,12 +41,19 @@ public class RuleTests : GameTest {
     }
 
     // A piece stops where the first of its columns meets the stack: over the tallest column that it
-    // covers, or on the floor over empty columns.
+    // covers, or on the floor over empty columns, also on a stack rebuilt by a level-up.
     [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public void ADroppedPieceStopsOnTheFirstColumnItMeets(bool overEmptyColumns) {
-        StartGame(4);
+    [InlineData(false, false)]
+    [InlineData(true, false)]
+    [InlineData(true, true)]
+    public void ADroppedPieceStopsOnTheFirstColumnItMeets(bool overEmptyColumns, bool afterLevelUp) {
+        StartGame(afterLevelUp ? 8 : 4);
+        if (afterLevelUp) {
+            Program.Do("wait 2");
+            Score.Score = 247;
+            Program.Do("drop");
+            Program.Do("wait 1.5");
+        }
         List<GameLine> stack = Stack(), piece = PlayerLines();
         int[] columns = Enumerable.Range(0, 4).Where(c => piece.Any(l => l.LinePieces[c] != null)).ToArray();
         if (overEmptyColumns) {
@@ -66,12 +73,13 @@ public class RuleTests : GameTest {
         for (int k = 0; k < pieces.Length; k++) {
             foreach (int column in columns.Where(c => pieces[k][c] != null)) {
                 Assert.Same(pieces[k][column], Stack()[landing + k].LinePieces[column]);
+                Assert.Equal(Stack()[landing + k].transform.position.y, pieces[k][column].transform.position.y, 3);
             }
         }
     }
 
     [Fact]
-    public void TwoLinesRemovedTogetherAddUpTheirRunningPieceCount() {
+    public void TwoLinesRemovedTogetherScoreOneAPiece() {
         StartGame(9);
         Program.Do("left");
         Program.Do("wait 0.2");
@@ -79,7 +87,7 @@ public class RuleTests : GameTest {
         Program.Do("wait 0.2");
         Assert.Equal(2, Stack().Count(l => l.LinePieces.All(p => p != null)));
         Program.Do("wait 0.5");
-        Assert.Equal("12", Text("ScoreText"));
+        Assert.Equal("8", Text("ScoreText"));
     }
 
     [Fact]
