@@ -20,9 +20,7 @@ public class MainMenuHandler : MonoBehaviour {
 
     private ShareUtils shareUtils;
     private List<GameObject> spawnedClones = new List<GameObject>();
-	#region Local possibility
 	private int NO_PIECES =  4;
-	#endregion
     private SpawnController.PlayerPatternConfig playerPatternConfig = new SpawnController.PlayerPatternConfig();
     private float dropSpeed = 5.0f;
 

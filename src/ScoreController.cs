@@ -27,9 +27,6 @@ public class ScoreController : MonoBehaviour {
     private int score = 0; // The player's score.
     private int level;
 
-
-	#region local
-	#endregion
     private ShareUtils shareUtils;
     private ThemeColorHandler themeColorHandler;
 
