@@ -380,7 +380,7 @@ public class SpawnController : MonoBehaviour {
 		yield return new WaitForSeconds (lineDestroyTime);
 
 		foreach (GameLine gameLineToRemove in linesToRemove) {
-			GameObject particle = (GameObject)DestroyEffectPool.FastSpawn(gameLineToRemove.transform.position, Quaternion.Euler(270, 0, 0));
+			GameObject particle = DestroyEffectPool.FastSpawn(gameLineToRemove.transform.position, Quaternion.Euler(270, 0, 0));
 			particle.SetActive(true);
 
 			Singleton<AudioManager>.Instance.PlayLineRemove();
@@ -519,7 +519,7 @@ public class SpawnController : MonoBehaviour {
 						FallingLineSets lastBouncingLine = null;
 						int indexLine = -1;
 						for (int k = 0; k < fallingLines.Count; k++) {
-							indexLine = (int)fallingLines [k].FallingLines.IndexOf (lineToRemove);
+							indexLine = fallingLines [k].FallingLines.IndexOf (lineToRemove);
 							if (indexLine >= 0) {
 								lastBouncingLine = fallingLines [k];
 								break;
@@ -636,7 +636,7 @@ public class SpawnController : MonoBehaviour {
 							lastMarkIndex = jvp.Key;
 
 							Vector3 gamelinePosition = lineToBounceBack.gameObject.transform.position;
-							GameObject gameObject = (GameObject)Pool.FastSpawn (gamelinePosition, Quaternion.identity);
+							GameObject gameObject = Pool.FastSpawn (gamelinePosition, Quaternion.identity);
 							gameObject.transform.SetParent (gameWorldContainer.transform, false);
 
 							GameLine gamLine = gameObject.GetComponent<GameLine> ();
@@ -760,7 +760,7 @@ public class SpawnController : MonoBehaviour {
 			int[] drawLinePattern = (int[])drawPattern[reverse ? drawPattern.Count - 1 - i : i];
 			for (int j = 0; j < drawLinePattern.Length; j ++) {
 
-				GameObject clone = (GameObject)NextPoolGamePiece.FastSpawn(Vector3.zero, Quaternion.identity);
+				GameObject clone = NextPoolGamePiece.FastSpawn(Vector3.zero, Quaternion.identity);
 				clone.transform.SetParent (nextStepContainer.transform, false);
 
 				int cloneColIndex = (drawLinePattern [j] + lineIndexesOffset) % 4;
@@ -798,7 +798,7 @@ public class SpawnController : MonoBehaviour {
 		Color cubeColor = colorHandler.GetNextColor ();
 
 		Vector3 linePosition = new Vector3 (0, yPosition, 0);
-		GameObject clone = (GameObject)Pool.FastSpawn (linePosition, Quaternion.identity);
+		GameObject clone = Pool.FastSpawn (linePosition, Quaternion.identity);
 		foreach (Transform t in clone.transform){
 			if (t != null && t.gameObject.activeInHierarchy) {
 				PoolGamePiece.FastDespawn (t.gameObject);
@@ -813,7 +813,7 @@ public class SpawnController : MonoBehaviour {
 		List<int> positionIndexes = new List<int> (colIndexes);
 
 		for (int j = 0; j < cubesCount; j++) {
-			GameObject clonePiece = (GameObject)PoolGamePiece.FastSpawn (Vector3.zero, Quaternion.identity);
+			GameObject clonePiece = PoolGamePiece.FastSpawn (Vector3.zero, Quaternion.identity);
 			clonePiece.transform.SetParent (clone.transform, false);
 
 			int positionIndexIndex =  UnityEngine.Random.Range (0, positionIndexes.Count);
@@ -840,7 +840,7 @@ public class SpawnController : MonoBehaviour {
 	public GameObject CreateLine (float yPosition, Transform lineParent, int[] lineIndexes, int indexesOffset, Color color) {
 
 		Vector3 linePosition = new Vector3 (0, yPosition, 0);
-		GameObject clone = (GameObject)Pool.FastSpawn (linePosition, Quaternion.identity);
+		GameObject clone = Pool.FastSpawn (linePosition, Quaternion.identity);
 		foreach (Transform t in clone.transform){
 			if (t != null && t.gameObject.activeInHierarchy) {
 				PoolGamePiece.FastDespawn (t.gameObject);
@@ -854,7 +854,7 @@ public class SpawnController : MonoBehaviour {
 		ClearGameLine (gameLine);
 
 		for (int j = 0; j < cubesCount; j++) {
-			GameObject clonePiece = (GameObject)PoolGamePiece.FastSpawn (Vector3.zero, Quaternion.identity);
+			GameObject clonePiece = PoolGamePiece.FastSpawn (Vector3.zero, Quaternion.identity);
 			clonePiece.transform.SetParent (clone.transform, false);
 
 			int cloneIndex = (lineIndexes[j] + indexesOffset) % 4;
