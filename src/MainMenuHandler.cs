@@ -100,12 +100,11 @@ public class MainMenuHandler : MonoBehaviour {
 
     void SpawnNextPlayerStep(int index, bool reverse, int lineIndexesOffset, Color color, int spawnPositionIndex) {
         ArrayList pieces = (ArrayList)FallingPatterns.fallingPatterns[index];
-        float pieceHeight = this.pieceHeight;
         float tmpHeight = 0;
 
         for (int j = 0; j < pieces.Count; j++) {
             int[] piece = (int[])pieces[reverse ? pieces.Count - 1 - j : j];
-            for (int k = 0, len2 = piece.Length; k < len2; k++) {
+            for (int k = 0; k < piece.Length; k++) {
                 GameObject gamePiece = PoolGamePiece.FastSpawn(Vector3.zero, Quaternion.identity);
                 gamePiece.transform.SetParent(objSpawnPoints[spawnPositionIndex].transform, false);
                 int realIndex = (piece[k] + lineIndexesOffset) % NO_PIECES;

@@ -183,8 +183,6 @@ public class SpawnController : MonoBehaviour {
 
 					Singleton<AudioManager>.Instance.PlayLineLand();
 
-					int setIndex = 0;
-
 					int linesToSet = fallingSet.LineStopIndex - fallingSet.FallingLineStopIndex;
 
 
@@ -358,8 +356,6 @@ public class SpawnController : MonoBehaviour {
 					
 					var coloredMesh = gameLineToRemove.LinePieces[i].gameObject.GetComponent<ColoredMesh> ();
 					Color cubeColor = coloredMesh.cubeColor;
-
-					Vector3 linePosition = gameLineToRemove.gameObject.transform.position;
 
 					LeanTween.value (gameObject, col => {
 						coloredMesh.cubeColor = col;
@@ -554,7 +550,6 @@ public class SpawnController : MonoBehaviour {
 		int k1 = 0;
 		var indexesTailToRemoveValues = indexesTailToRemove.Values;
 		while (k1 < indexesTailToRemoveValues.Count) {
-			int k1StartIndex = indexesTailToRemoveValues [k1];
 			int k1Index = indexesTailToRemoveValues [k1];
 
 			while (k1 < indexesTailToRemoveValues.Count && indexesTailToRemoveValues [k1] == k1Index){
