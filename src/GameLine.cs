@@ -13,7 +13,7 @@ public class GameLine : MonoBehaviour {
 		}
 	}
 
-    GameObject[] linePieces = new GameObject[4];
+    GameObject[] linePieces = new GameObject[SpawnController.NO_PIECES];
 
     void OnEnable()
     {

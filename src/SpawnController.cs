@@ -581,7 +581,7 @@ public class SpawnController : MonoBehaviour {
 									piecesToAddForBouncing[lineMesh.index] = new Dictionary<int, GameObject[]>();
 								}
 								if (!piecesToAddForBouncing[lineMesh.index].ContainsKey (k)) {
-									piecesToAddForBouncing[lineMesh.index][k] = new GameObject[4];
+									piecesToAddForBouncing[lineMesh.index][k] = new GameObject[NO_PIECES];
 								}
 								piecesToAddForBouncing[lineMesh.index][k][i] = lineToRemove.LinePieces[i];
 								lineToRemove.LinePieces [i] = null;
@@ -695,7 +695,7 @@ public class SpawnController : MonoBehaviour {
 	private void createPlayerPattern () {
 		playerPatternConfig.index = Random.Range(0, FallingPatterns.fallingPatterns.Count);
 		playerPatternConfig.reverse = Random.Range(0, 2) == 1;
-		playerPatternConfig.lineIndexesOffset = Random.Range(0, 4);
+		playerPatternConfig.lineIndexesOffset = Random.Range(0, NO_PIECES);
 		playerPatternConfig.color = ((Color[])FallingPatterns.colorPatterns[playerPatternConfig.index])[playerPatternConfig.reverse ? 1 : 0];
 	}
 
@@ -758,7 +758,7 @@ public class SpawnController : MonoBehaviour {
 				GameObject clone = NextPoolGamePiece.FastSpawn(Vector3.zero, Quaternion.identity);
 				clone.transform.SetParent (nextStepContainer.transform, false);
 
-				int cloneColIndex = (drawLinePattern [j] + lineIndexesOffset) % 4;
+				int cloneColIndex = (drawLinePattern [j] + lineIndexesOffset) % NO_PIECES;
 				clone.transform.position = nextStepContainer.transform.position;
 				clone.transform.localPosition = new Vector3 (gameStepSpownPositions[cloneColIndex].x / 4, nextStepYPosition, gameStepSpownPositions[cloneColIndex].z / 4);
 
@@ -852,7 +852,7 @@ public class SpawnController : MonoBehaviour {
 			GameObject clonePiece = PoolGamePiece.FastSpawn (Vector3.zero, Quaternion.identity);
 			clonePiece.transform.SetParent (clone.transform, false);
 
-			int cloneIndex = (lineIndexes[j] + indexesOffset) % 4;
+			int cloneIndex = (lineIndexes[j] + indexesOffset) % NO_PIECES;
 
 			clonePiece.transform.position = clone.transform.position;
 			clonePiece.transform.localPosition = gameStepSpownPositions[cloneIndex];
@@ -1002,7 +1002,7 @@ public class SpawnController : MonoBehaviour {
 		}
 
 		int fallingFromIndex = 0;
-		int[] bottomIndexes = new int[4];
+		int[] bottomIndexes = new int[NO_PIECES];
 		int clearedCol = 0;
 		for (int i = spawnedClones.Count - 1; i >= 0 ; i--) {
 			GameObject currentCloneTop = spawnedClones [i];
@@ -1075,7 +1075,7 @@ public class SpawnController : MonoBehaviour {
 		}
 
 		int fallingFromIndex = 0;
-		int[] bottomIndexes = new int[4];
+		int[] bottomIndexes = new int[NO_PIECES];
 		int clearedCol = 0;
 		for (int i = spawnedClones.Count - 1; i >= 0 ; i--) {
 			GameObject currentCloneTop = spawnedClones [i];
