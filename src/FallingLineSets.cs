@@ -10,7 +10,7 @@ public class FallingLineSets {
 	public bool IsPlayerSet { get; set; }
 
 	// One a column: the stack piece that the set falls onto, and the set's lowest piece above it.
-	public GameObject[] BellowLineToStartCheck { get; } = new GameObject[SpawnController.NO_PIECES];
+	public GameObject[] BelowLineToStartCheck { get; } = new GameObject[SpawnController.NO_PIECES];
 
 	public GameObject[] AboveLineToStartCheck { get; } = new GameObject[SpawnController.NO_PIECES];
 

@@ -100,7 +100,7 @@ public class MainMenuHandler : MonoBehaviour {
 
     void SpawnNextPlayerStep(int index, bool reverse, int lineIndexesOffset, Color color, int spawnPositionIndex) {
         ArrayList pieces = (ArrayList)FallingPatterns.fallingPatterns[index];
-        float tmpHeight = 0;
+        float nextStepYPosition = 0;
 
         for (int j = 0; j < pieces.Count; j++) {
             int[] piece = (int[])pieces[reverse ? pieces.Count - 1 - j : j];
@@ -112,7 +112,7 @@ public class MainMenuHandler : MonoBehaviour {
                  
                 gamePiece.transform.localPosition = new Vector3(
                     gameStepSpownPositions[realIndex].x,
-                    tmpHeight,
+                    nextStepYPosition,
                     gameStepSpownPositions[realIndex].z);
 
                 ColoredMesh coloredMesh = gamePiece.GetComponent<ColoredMesh>();
@@ -121,7 +121,7 @@ public class MainMenuHandler : MonoBehaviour {
                 
                 spawnedClones.Add(gamePiece);
             }
-            tmpHeight += pieceHeight;
+            nextStepYPosition += pieceHeight;
         }
     }
 

@@ -53,7 +53,7 @@ public class SpawnController : MonoBehaviour {
 	private float lastSpawnedPieceYPosition;
 
 	private float startRiseSpeed = 0.07f;
-	private float[] speedRideDeltas = new float[] { 0.03f, 0.02f, 0.02f, 0.02f, 0.01f };
+	private float[] speedRiseDeltas = new float[] { 0.03f, 0.02f, 0.02f, 0.02f, 0.01f };
 	private float riseSpeed;
 
 	private float currentRotation = 0f;
@@ -157,21 +157,21 @@ public class SpawnController : MonoBehaviour {
 				FallingLineSets fallingSet = fallingLines [i];
 
 				float movingDelta = dropSpeed * Time.deltaTime;
-				float bellowPositionY = 0;
+				float belowPositionY = 0;
 				if (fallingSet.IndexToCheck < 0) {
 					CalculateStackTops(fallingSet);
 				}
 					
-				float atBoveStartLineY = fallingSet.AboveLineToStartCheck [fallingSet.IndexToCheck].transform.position.y;
-				if (fallingSet.BellowLineToStartCheck [fallingSet.IndexToCheck] != null) {
-					bellowPositionY = fallingSet.BellowLineToStartCheck [fallingSet.IndexToCheck].transform.position.y;
+				float aboveStartLineY = fallingSet.AboveLineToStartCheck [fallingSet.IndexToCheck].transform.position.y;
+				if (fallingSet.BelowLineToStartCheck [fallingSet.IndexToCheck] != null) {
+					belowPositionY = fallingSet.BelowLineToStartCheck [fallingSet.IndexToCheck].transform.position.y;
 				} else {
-					bellowPositionY = lastBottomPositionStart + movedSteps - pieceHeight;
+					belowPositionY = lastBottomPositionStart + movedSteps - pieceHeight;
 				}
 
 
-				if (atBoveStartLineY - movingDelta < bellowPositionY + pieceHeight) {					
-					movingDelta = (atBoveStartLineY - bellowPositionY - pieceHeight);
+				if (aboveStartLineY - movingDelta < belowPositionY + pieceHeight) {					
+					movingDelta = (aboveStartLineY - belowPositionY - pieceHeight);
 					fallingSet.IsFalling = false;
 				}
 
@@ -464,7 +464,7 @@ public class SpawnController : MonoBehaviour {
 	private void IncreaseSpeed () {
 
 		if (scoreController.Score > lastIncreaseScore && !removingAllStack) {
-			riseSpeed += speedRideDeltas [(scoreController.Level - 1) % speedRideDeltas.Length];
+			riseSpeed += speedRiseDeltas [(scoreController.Level - 1) % speedRiseDeltas.Length];
 			scoreController.Level++;
 			removingAllStack = true;
 			ClearStack ();
@@ -634,15 +634,15 @@ public class SpawnController : MonoBehaviour {
 							GameObject gameObject = Pool.FastSpawn (gamelinePosition, Quaternion.identity);
 							gameObject.transform.SetParent (gameWorldContainer.transform, false);
 
-							GameLine gamLine = gameObject.GetComponent<GameLine> ();
-							ClearGameLine (gamLine);
-							for (int i = 0; i < gamLine.LinePieces.Length; i ++) {
-								gamLine.LinePieces [i] = jvp.Value [i];
+							GameLine gameLine = gameObject.GetComponent<GameLine> ();
+							ClearGameLine (gameLine);
+							for (int i = 0; i < gameLine.LinePieces.Length; i ++) {
+								gameLine.LinePieces [i] = jvp.Value [i];
 								if (jvp.Value [i] != null) {
 									jvp.Value [i].transform.SetParent (gameObject.transform);
 								}
 							}
-							lastRemovedSubLine.AddLine (gamLine);
+							lastRemovedSubLine.AddLine (gameLine);
 
 							if (newFallingLine && lastFallingFragmentLine != null) {
 								lastFallingFragmentLine.IsFalling = true;
@@ -997,7 +997,7 @@ public class SpawnController : MonoBehaviour {
 
 		//clear tops 
 		for (int i = 0; i < NO_PIECES; i++) {
-			fallingSet.BellowLineToStartCheck [i] = null;
+			fallingSet.BelowLineToStartCheck [i] = null;
 			fallingSet.AboveLineToStartCheck [i] = null;
 		}
 
@@ -1016,9 +1016,9 @@ public class SpawnController : MonoBehaviour {
 			for (int i = fallingFromIndex; i >= 0; i--) {
 				GameLine bottomLine = spawnedClones [i].GetComponent<GameLine> ();
 				for (int j = 0; j < NO_PIECES; j ++) {
-					if (bottomLine.LinePieces [j] != null && fallingSet.BellowLineToStartCheck [j] == null) {
+					if (bottomLine.LinePieces [j] != null && fallingSet.BelowLineToStartCheck [j] == null) {
 						bottomIndexes [j] = i + 1;
-						fallingSet.BellowLineToStartCheck [j] = bottomLine.LinePieces [j];
+						fallingSet.BelowLineToStartCheck [j] = bottomLine.LinePieces [j];
 						clearedCol ++;
 					}
 				}
@@ -1030,12 +1030,12 @@ public class SpawnController : MonoBehaviour {
 
 		int filledCol = 0;
 		float minDistance = float.NaN;
-		int minDistaceIndex = -1;
+		int minDistanceIndex = -1;
 		float[] currentMinColDistance = new float[] {-1f, -1f, -1f, -1f};
 
 		for (int i = 0; i < fallingSet.FallingLines.Count; i ++) {
 			GameLine fListLine = fallingSet.FallingLines [i];
-			GameObject[] farLines = fallingSet.BellowLineToStartCheck;
+			GameObject[] farLines = fallingSet.BelowLineToStartCheck;
 			for (int j = 0; j < NO_PIECES; j ++) {
 				if (fListLine.LinePieces [j] != null && currentMinColDistance[j] < 0f) {
 					float distance = 0f;
@@ -1050,7 +1050,7 @@ public class SpawnController : MonoBehaviour {
 					fallingSet.AboveLineToStartCheck [j] = fListLine.LinePieces [j];
 					if (float.IsNaN (minDistance) || minDistance > distance) {
 						minDistance = distance;
-						minDistaceIndex = j;
+						minDistanceIndex = j;
 
 						fallingSet.LineStopIndex = bottomIndexes[j];
 						fallingSet.FallingLineStopIndex = i;
@@ -1063,14 +1063,14 @@ public class SpawnController : MonoBehaviour {
 			}
 		}
 
-		fallingSet.IndexToCheck = minDistaceIndex;
+		fallingSet.IndexToCheck = minDistanceIndex;
 	}
 
 	private void CalculateStackTops1 (FallingLineSets fallingSet) {
 
 		//clear tops 
 		for (int i = 0; i < NO_PIECES; i++) {
-			fallingSet.BellowLineToStartCheck [i] = null;
+			fallingSet.BelowLineToStartCheck [i] = null;
 			fallingSet.AboveLineToStartCheck [i] = null;
 		}
 
@@ -1089,9 +1089,9 @@ public class SpawnController : MonoBehaviour {
 			for (int i = fallingFromIndex; i >= 0; i--) {
 				GameLine bottomLine = spawnedClones [i].GetComponent<GameLine> ();
 				for (int j = 0; j < NO_PIECES; j ++) {
-					if (bottomLine.LinePieces [j] != null && fallingSet.BellowLineToStartCheck [j] == null) {
+					if (bottomLine.LinePieces [j] != null && fallingSet.BelowLineToStartCheck [j] == null) {
 						bottomIndexes [j] = i + 1;
-						fallingSet.BellowLineToStartCheck [j] = bottomLine.LinePieces [j];
+						fallingSet.BelowLineToStartCheck [j] = bottomLine.LinePieces [j];
 						clearedCol ++;
 					}
 				}
@@ -1103,12 +1103,12 @@ public class SpawnController : MonoBehaviour {
 
 		int filledCol = 0;
 		float minDistance = -1f;
-		int minDistaceIndex = -1;
+		int minDistanceIndex = -1;
 		float[] currentMinColDistance = new float[] {-1f, -1f, -1f, -1f};
 
 		for (int i = 0; i < fallingSet.FallingLines.Count; i ++) {
 			GameLine fListLine = fallingSet.FallingLines [i];
-			GameObject[] farLines = fallingSet.BellowLineToStartCheck;
+			GameObject[] farLines = fallingSet.BelowLineToStartCheck;
 			for (int j = 0; j < NO_PIECES; j ++) {
 				if (fListLine.LinePieces [j] != null && currentMinColDistance[j] < 0f) {
 					float distance = 0f;
@@ -1124,7 +1124,7 @@ public class SpawnController : MonoBehaviour {
 						fallingSet.AboveLineToStartCheck [j] = fListLine.LinePieces [j];
 						if (minDistance < 0 || minDistance > distance) {
 							minDistance = distance;
-							minDistaceIndex = j;
+							minDistanceIndex = j;
 
 							fallingSet.LineStopIndex = bottomIndexes[j];
 							fallingSet.FallingLineStopIndex = i;
@@ -1138,8 +1138,8 @@ public class SpawnController : MonoBehaviour {
 			}
 		}
 
-		minDistaceIndex = -1; //DISABLE STOPPING !!!!
-		fallingSet.IndexToCheck = minDistaceIndex;
+		minDistanceIndex = -1; //DISABLE STOPPING !!!!
+		fallingSet.IndexToCheck = minDistanceIndex;
 	}
 		
 
@@ -1168,16 +1168,16 @@ public class SpawnController : MonoBehaviour {
 		if (spawnedClones.Count < startStepsCount && spawnedClones.Count > 0) {
 			int linesToAdd = startStepsCount - spawnedClones.Count;
 			for (int i = 0; i < linesToAdd; i ++) {
-				float lineYPostion = spawnedClones [0].transform.position.y - pieceHeight;
-				GameObject lineObj = CreateLine (lineYPostion, gameWorldContainer.transform);
+				float lineYPosition = spawnedClones [0].transform.position.y - pieceHeight;
+				GameObject lineObj = CreateLine (lineYPosition, gameWorldContainer.transform);
 				spawnedClones.Insert (0, lineObj);
 			}
 		} else if (spawnedClones.Count <= 0 && boardLinesToRemove != null) {
 			int linesToAdd = boardLinesToRemove.Count;
-			float lineYPostion = lastBottomPositionStart + movedSteps - pieceHeight - pieceHeight;
+			float lineYPosition = lastBottomPositionStart + movedSteps - pieceHeight - pieceHeight;
 			for (int i = 0; i < linesToAdd; i ++) {
-				GameObject lineObj = CreateLine (lineYPostion, gameWorldContainer.transform);
-				lineYPostion = lineYPostion - pieceHeight;
+				GameObject lineObj = CreateLine (lineYPosition, gameWorldContainer.transform);
+				lineYPosition = lineYPosition - pieceHeight;
 				spawnedClones.Insert (0, lineObj);
 			}
 
