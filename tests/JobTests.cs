@@ -3,10 +3,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// One test a job of JOBS.md.
+// One test for each job of the game: the menu's, then the game scene's.
 public class JobTests : GameTest {
     [Fact]
-    public void M1_TheMenuOpensWithDecorationPiecesInTheirPatternColours() {
+    public void TheMenuOpensWithDecorationPiecesInTheirPatternColours() {
         Program.Open(1);
         string view = Program.View();
         Assert.True(DataManager.Instance.Initialized && AudioManager.Instance.Initialized);
@@ -25,7 +25,7 @@ public class JobTests : GameTest {
     }
 
     [Fact]
-    public void M2_PlayLoadsTheGameScene() {
+    public void PlayLoadsTheGameScene() {
         Program.Open(1);
         Program.Do("play");
         Assert.Equal(1, Engine.Scene);
@@ -33,7 +33,7 @@ public class JobTests : GameTest {
     }
 
     [Fact]
-    public void M3_SoundFlipsSoundAndMusicTogether() {
+    public void SoundFlipsSoundAndMusicTogether() {
         Program.Open(1);
         Program.Do("sound");
         Assert.Equal("sound off", Program.Find<Image>("SoundIcon").sprite.name);
@@ -45,7 +45,7 @@ public class JobTests : GameTest {
     }
 
     [Fact]
-    public void M4_ShareShowsTheShareLayoutForTheScreenshotThenRestoresIt() {
+    public void ShareShowsTheShareLayoutForTheScreenshotThenRestoresIt() {
         Program.Open(1);
         Program.Find<MainMenuHandler>("MainMenu").ShareClicked();
         Assert.True(Shown("MenuShareLogo") && !Shown("MenuButtons"));
@@ -62,7 +62,7 @@ public class JobTests : GameTest {
     }
 
     [Fact]
-    public void M5_LeaderboardIsAskedFromMenuAndGame() {
+    public void LeaderboardIsAskedFromMenuAndGame() {
         Program.Open(1);
         Assert.Contains("leaderboard: not signed in", Program.Do("leaderboard"));
         Program.Do("play");
@@ -70,7 +70,7 @@ public class JobTests : GameTest {
     }
 
     [Fact]
-    public void M6_EscapeInTheMenuShowsTheExitPopUp() {
+    public void EscapeInTheMenuShowsTheExitPopUp() {
         Program.Open(1);
         Program.Do("esc");
         Assert.True(Shown("ExitPopUp"));
@@ -81,7 +81,7 @@ public class JobTests : GameTest {
     }
 
     [Fact]
-    public void G1_AGameStartsWithItsStackPieceAndScores() {
+    public void AGameStartsWithItsStackPieceAndScores() {
         string view = StartGame(1);
         Assert.Contains("GameMusic plays", view);
         Assert.False(AdManager.Instance.BannerShown);
@@ -99,7 +99,7 @@ public class JobTests : GameTest {
     }
 
     [Fact]
-    public void G2_ALeftSwipeTurnsThePiece() {
+    public void ALeftSwipeTurnsThePiece() {
         StartGame(1);
         GameObject[][] before = PlayerColumns();
         Assert.Contains("LineSwipe", Program.Do("left"));
@@ -109,7 +109,7 @@ public class JobTests : GameTest {
     }
 
     [Fact]
-    public void G3_ADroppedPieceLandsAndJoinsTheStack() {
+    public void ADroppedPieceLandsAndJoinsTheStack() {
         StartGame(1);
         GameObject[][] piece = PlayerColumns();
         GameObject next = Spawner.spawnedNextClones[0];
@@ -126,7 +126,7 @@ public class JobTests : GameTest {
     }
 
     [Fact]
-    public void G4_AFullLineFlashesAndGoesAwayForItsPieces() {
+    public void AFullLineFlashesAndGoesAwayForItsPieces() {
         StartGame(8);
         Program.Do("drop");
         GameLine full = Stack().Single(l => l.LinePieces.All(p => p != null));
@@ -146,7 +146,7 @@ public class JobTests : GameTest {
     }
 
     [Fact]
-    public void G5_PassingTheThresholdRaisesTheLevelAndRebuildsTheStack() {
+    public void PassingTheThresholdRaisesTheLevelAndRebuildsTheStack() {
         StartGame(8);
         Score.Score = 247;
         Program.Do("drop");
@@ -163,7 +163,7 @@ public class JobTests : GameTest {
     }
 
     [Fact]
-    public void G6_WhenTheStackReachesThePlayerTheGameIsOver() {
+    public void WhenTheStackReachesThePlayerTheGameIsOver() {
         StartGame(1);
         string view = GameOverAfter(7);
         Assert.True(Shown("GameOver"));
@@ -177,7 +177,7 @@ public class JobTests : GameTest {
     }
 
     [Fact]
-    public void G7_EscapePausesTheGameAndGoesOn() {
+    public void EscapePausesTheGameAndGoesOn() {
         StartGame(1);
         string view = Program.Do("esc");
         Assert.True(Shown("Pause"));
@@ -197,7 +197,7 @@ public class JobTests : GameTest {
     }
 
     [Fact]
-    public void G8_RestartReplayAndMenu() {
+    public void RestartReplayAndMenu() {
         StartGame(1);
         GameOverAfter(5);
         Program.Do("restart");
@@ -214,7 +214,7 @@ public class JobTests : GameTest {
     }
 
     [Fact]
-    public void G9_TheBackgroundChangesInSmallSteps() {
+    public void TheBackgroundChangesInSmallSteps() {
         StartGame(1);
         Material background = Program.Find<MeshRenderer>("Background").material;
         Material stars = Program.Find<MeshRenderer>("Stars").material;
@@ -227,7 +227,7 @@ public class JobTests : GameTest {
     }
 
     [Fact]
-    public void G10_EachLightShaftStartsWithATriggerFromItsList() {
+    public void EachLightShaftStartsWithATriggerFromItsList() {
         StartGame(1);
         Program.Do("wait 2");
         foreach (string name in new[] { "BigShaft0", "BigShaft1", "SmallShaft0", "SmallShaft1", "SmallShaft2" }) {
